@@ -1,0 +1,9 @@
+namespace Frame.Model.Dtos
+{
+    /// <summary>
+    /// 枚举帮助类
+    /// </summary>
+    public static class EnumHelper
+    {
+    }
+}
