@@ -45,6 +45,11 @@ namespace Frame.Tests
             var changed = await Repository.GetAsync(row.Id);
             Assert.Equal(("b", "u2", "u1", created.CreationTime), (changed.Name, changed.ModifierUserId, changed.CreatorUserId, changed.CreationTime));
             Assert.NotNull(changed.ModifierTime);
+
+            SignIn("u3", "Cy");
+            await Repository.UpdateAsync([new Person { Id = row.Id, Batch = Batch, Name = "c", Age = 1 }]);
+            var listed = await Repository.GetAsync(row.Id);
+            Assert.Equal(("c", "u3", "u1", created.CreationTime), (listed.Name, listed.ModifierUserId, listed.CreatorUserId, listed.CreationTime));
         }
     }
 }

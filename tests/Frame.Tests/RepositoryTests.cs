@@ -153,9 +153,11 @@ namespace Frame.Tests
             await Throws("g", () => Repository.GetAsync(x => x.Batch == Batch, "g"));
             await Throws("g", () => Repository.GetAsync<NameView>(x => x.Batch == Batch, "g"));
             await Throws("f", () => Repository.GetFieldAsync(x => x.Batch == Batch, x => x.Name, "f"));
+            await Throws("f", () => Repository.GetFieldAsync(x => x.Batch == Batch, x => x.Age, "f"));
             await Throws("a", () => Repository.AnyAsync(x => x.Batch == Batch, "a"));
             await Repository.InsertAsync(row);
             await Throws("n", () => Repository.NotAnyAsync(x => x.Batch == Batch, "n"));
+            Assert.Equal(0, await Repository.GetFieldAsync(x => x.Batch == Batch, x => x.Age - 1, "f"));
         }
     }
 
@@ -176,6 +178,7 @@ namespace Frame.Tests
             Assert.Equal("a", await KeyRepository.GetFieldAsync(rows[0].Id, x => x.Name, "k"));
             await Throws("k", () => KeyRepository.GetAsync<NameView>("missing", "k"));
             await Throws("k", () => KeyRepository.GetFieldAsync("missing", x => x.Name, "k"));
+            await Throws("k", () => KeyRepository.GetFieldAsync("missing", x => x.Age, "k"));
         }
     }
 

@@ -305,7 +305,7 @@ namespace Frame.Respository
         public virtual async Task<TField> GetFieldAsync<TField>(Expression<System.Func<TEntity, bool>> whereExpression, Expression<System.Func<TEntity, TField>> expression, string errorText)
         {
             var result = await Context.Queryable<TEntity>().Where(whereExpression).Select(expression).FirstAsync();
-            if (result == null)
+            if (result == null || result.Equals(default(TField)) && !await AnyAsync(whereExpression))
             {
                 throw Oops.Oh(errorText);
             }

@@ -99,7 +99,12 @@ namespace Frame.Respository
         {
             if (list.Count > 0)
             {
-                if (await Context.Updateable<TEntity>(list).ExecuteCommandAsync() != list.Count)
+                list.ForEach(entity =>
+                {
+                    entity.ModifierTime = DateTime.Now;
+                    entity.ModifierUserId = UserId;
+                });
+                if (await Context.Updateable<TEntity>(list).IgnoreColumns(n => new { n.CreationTime, n.CreatorUserId }).ExecuteCommandAsync() != list.Count)
                     throw Oops.Oh(errorText ?? "修改至数据库失败");
             }
         }
@@ -367,7 +372,7 @@ namespace Frame.Respository
         public virtual async Task<TField> GetFieldAsync<TField>(string primaryKey, Expression<Func<TEntity, TField>> expression, string errorText)
         {
             TField entity = await Context.Queryable<TEntity>().Where(o => o.Id == primaryKey).Select<TField>(expression).SingleAsync();
-            if (entity == null)
+            if (entity == null || entity.Equals(default(TField)) && !await AnyAsync(o => o.Id == primaryKey))
                 throw Oops.Oh(errorText);
             else
                 return entity;
@@ -397,7 +402,7 @@ namespace Frame.Respository
         public virtual async Task<TField> GetFieldAsync<TField>(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, TField>> expression, string errorText)
         {
             TField entity = await Context.Queryable<TEntity>().Where(whereExpression).Select<TField>(expression).FirstAsync();
-            if (entity == null)
+            if (entity == null || entity.Equals(default(TField)) && !await AnyAsync(whereExpression))
                 throw Oops.Oh(errorText);
             else
                 return entity;

@@ -327,7 +327,7 @@ namespace Frame.Respository
         public async virtual Task<TField> GetFieldAsync<TField>(string primaryKey, Expression<Func<TEntity, TField>> expression, string errorText)
         {
             var result = await Context.Queryable<TEntity>().Where(o => o.Id == primaryKey).Select(expression).SingleAsync();
-            if(result is null)
+            if(result is null || result.Equals(default(TField)) && !await AnyAsync(o => o.Id == primaryKey))
             {
                 throw Oops.Oh(errorText);
             }
@@ -357,7 +357,7 @@ namespace Frame.Respository
         public async virtual Task<TField> GetFieldAsync<TField>(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, TField>> expression, string errorText)
         {
             var result = await Context.Queryable<TEntity>().Where(whereExpression).Select(expression).FirstAsync();
-            if(result is null)
+            if(result is null || result.Equals(default(TField)) && !await AnyAsync(whereExpression))
             {
                 throw Oops.Oh(errorText);
             }
