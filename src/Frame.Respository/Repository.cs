@@ -13,7 +13,7 @@ namespace Frame.Respository
     /// 仓储
     /// </summary>
     /// <typeparam name="TEntity"></typeparam>
-    public class Repository<TEntity> : SqlSugar.SimpleClient<TEntity>, IRepository<TEntity> where TEntity : class, new()
+    public class Repository<TEntity> : SimpleClient<TEntity>, IRepository<TEntity> where TEntity : class, new()
     {
         /// <summary>
         /// 用户Id
@@ -28,9 +28,9 @@ namespace Frame.Respository
         /// 解析构造函数注入
         /// </summary>
         /// <param name="context"></param>
-        public Repository(SqlSugar.ISqlSugarClient context = null) : base(context)
+        public Repository(ISqlSugarClient context = null) : base(context)
         {
-            Context = App.GetService<SqlSugar.ISqlSugarClient>();
+            Context = App.GetService<ISqlSugarClient>();
             Context.Ado.CommandTimeOut = 10;
             UserId = App.User?.FindFirstValue("UserId");
             UserName = App.User?.FindFirstValue("UserName");
@@ -45,7 +45,7 @@ namespace Frame.Respository
         public virtual async Task InsertAsync(TEntity entity, string errorText = null)
         {
             if (await Context.Insertable(entity).ExecuteCommandAsync() <= 0)
-                throw Oops.Oh((errorText == null) ? "添加至数据库失败" : errorText);
+                throw Oops.Oh(errorText ?? "添加至数据库失败");
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Frame.Respository
         {
             if (list.Count > 0)
                 if (await Context.Insertable(list).ExecuteCommandAsync() != list.Count)
-                    throw Oops.Oh((errorText == null) ? "添加至数据库失败" : errorText);
+                    throw Oops.Oh(errorText ?? "添加至数据库失败");
         }
         #endregion
 
@@ -70,7 +70,7 @@ namespace Frame.Respository
         public virtual async Task UpdateAsync(TEntity entity, string errorText = null)
         {
             if (await Context.Updateable(entity).ExecuteCommandAsync() <= 0)
-                throw Oops.Oh((errorText == null) ? "修改至数据库失败" : errorText);
+                throw Oops.Oh(errorText ?? "修改至数据库失败");
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Frame.Respository
         {
             if (list.Count > 0)
                 if (await Context.Updateable(list).ExecuteCommandAsync() != list.Count)
-                    throw Oops.Oh((errorText == null) ? "修改至数据库失败" : errorText);
+                    throw Oops.Oh(errorText ?? "修改至数据库失败");
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace Frame.Respository
         /// <param name="whereExpression">条件</param>
         /// <param name="columns">需要修改的实体字段</param>
         /// <returns>影响行数</returns>
-        public virtual async Task<int> UpdateAsync(Expression<System.Func<TEntity, bool>> whereExpression, Expression<System.Func<TEntity, TEntity>> columns)
+        public virtual async Task<int> UpdateAsync(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, TEntity>> columns)
         {
             return await Context.Updateable<TEntity>().SetColumns(columns).Where(whereExpression).ExecuteCommandAsync();
         }
@@ -107,7 +107,7 @@ namespace Frame.Respository
         public virtual async Task DeleteAsync(TEntity entity, string errorText = null)
         {
             if (await Context.Deleteable(entity).ExecuteCommandAsync() <= 0)
-                throw Oops.Oh((errorText == null) ? "从数据库删除失败" : errorText);
+                throw Oops.Oh(errorText ?? "从数据库删除失败");
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace Frame.Respository
         public virtual async Task DeleteAsync(List<TEntity> list, string errorText = null)
         {
             if (await Context.Deleteable(list).ExecuteCommandAsync() != list.Count)
-                throw Oops.Oh((errorText == null) ? "从数据库删除失败" : errorText);
+                throw Oops.Oh(errorText ?? "从数据库删除失败");
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace Frame.Respository
         /// </summary>
         /// <param name="whereExpression">条件</param>
         /// <returns>影响行数</returns>
-        public async Task<int> DeleteAsync(Expression<System.Func<TEntity, bool>> whereExpression)
+        public async Task<int> DeleteAsync(Expression<Func<TEntity, bool>> whereExpression)
         {
             return await Context.Deleteable<TEntity>().Where(whereExpression).ExecuteCommandAsync();
         }
@@ -163,7 +163,7 @@ namespace Frame.Respository
         /// </summary>
         /// <param name="whereExpression">条件（如：g=>g.Id=="xxx"）</param>
         /// <returns>ViewEntity</returns>
-        public virtual async Task<TEntity> GetAsync(Expression<System.Func<TEntity, bool>> whereExpression)
+        public virtual async Task<TEntity> GetAsync(Expression<Func<TEntity, bool>> whereExpression)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).FirstAsync();
         }
@@ -174,7 +174,7 @@ namespace Frame.Respository
         /// <typeparam name="TPurposeEntity">返回目标实体</typeparam>
         /// <param name="whereExpression">条件（如：g=>g.Id=="xxx"）</param>
         /// <returns>TPurposeEntity</returns>
-        public virtual async Task<TPurposeEntity> GetAsync<TPurposeEntity>(Expression<System.Func<TEntity, bool>> whereExpression)
+        public virtual async Task<TPurposeEntity> GetAsync<TPurposeEntity>(Expression<Func<TEntity, bool>> whereExpression)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).Select<TPurposeEntity>().FirstAsync();
         }
@@ -185,7 +185,7 @@ namespace Frame.Respository
         /// <param name="whereExpression">条件（如：g=>g.Id=="xxx"）</param>
         /// <param name="errorText">异常消息</param>
         /// <returns>ViewEntity</returns>
-        public virtual async Task<TEntity> GetAsync(Expression<System.Func<TEntity, bool>> whereExpression, string errorText)
+        public virtual async Task<TEntity> GetAsync(Expression<Func<TEntity, bool>> whereExpression, string errorText)
         {
             var result = await Context.Queryable<TEntity>().Where(whereExpression).FirstAsync();
             if (result == null)
@@ -202,7 +202,7 @@ namespace Frame.Respository
         /// <param name="whereExpression">条件（如：g=>g.Id=="xxx"）</param>
         /// <param name="errorText">异常消息</param>
         /// <returns>TPurposeEntity</returns>
-        public virtual async Task<TPurposeEntity> GetAsync<TPurposeEntity>(Expression<System.Func<TEntity, bool>> whereExpression, string errorText)
+        public virtual async Task<TPurposeEntity> GetAsync<TPurposeEntity>(Expression<Func<TEntity, bool>> whereExpression, string errorText)
         {
             var result = await Context.Queryable<TEntity>().Where(whereExpression).Select<TPurposeEntity>().FirstAsync();
             if (result == null)
@@ -238,7 +238,7 @@ namespace Frame.Respository
         /// </summary>
         /// <param name="whereExpression">条件</param>
         /// <returns></returns>
-        public override async Task<List<TEntity>> GetListAsync(Expression<System.Func<TEntity, bool>> whereExpression)
+        public override async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> whereExpression)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).ToListAsync();
         }
@@ -249,7 +249,7 @@ namespace Frame.Respository
         /// <typeparam name="TPurposeEntity">返回目标实体</typeparam>
         /// <param name="whereExpression">条件</param>
         /// <returns></returns>
-        public virtual async Task<List<TPurposeEntity>> GetListAsync<TPurposeEntity>(Expression<System.Func<TEntity, bool>> whereExpression)
+        public virtual async Task<List<TPurposeEntity>> GetListAsync<TPurposeEntity>(Expression<Func<TEntity, bool>> whereExpression)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).Select<TPurposeEntity>().ToListAsync();
         }
@@ -261,7 +261,7 @@ namespace Frame.Respository
         /// <param name="orderbyExpression">排序</param>
         /// <param name="type">排序类型 OrderByType：Asc 正序  Desc 倒序</param>
         /// <returns></returns>
-        public virtual async Task<List<TEntity>> GetListAsync(Expression<System.Func<TEntity, bool>> whereExpression, Expression<System.Func<TEntity, object>> orderbyExpression, OrderByType type = OrderByType.Asc)
+        public virtual async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, object>> orderbyExpression, OrderByType type = OrderByType.Asc)
         {
             return await Context.Queryable<TEntity>().WhereIF(whereExpression != null, whereExpression).OrderBy(orderbyExpression, type).ToListAsync();
         }
@@ -274,7 +274,7 @@ namespace Frame.Respository
         /// <param name="orderbyExpression">排序</param>
         /// <param name="type">排序类型 OrderByType：Asc 正序  Desc 倒序</param>
         /// <returns></returns>
-        public virtual async Task<List<TPurposeEntity>> GetListAsync<TPurposeEntity>(Expression<System.Func<TEntity, bool>> whereExpression, Expression<System.Func<TEntity, object>> orderbyExpression, OrderByType type = OrderByType.Asc)
+        public virtual async Task<List<TPurposeEntity>> GetListAsync<TPurposeEntity>(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, object>> orderbyExpression, OrderByType type = OrderByType.Asc)
         {
             return await Context.Queryable<TEntity>().WhereIF(whereExpression != null, whereExpression).OrderBy(orderbyExpression, type).Select<TPurposeEntity>().ToListAsync();
         }
@@ -289,7 +289,7 @@ namespace Frame.Respository
         /// <param name="whereExpression">查询条件</param>
         /// <param name="expression">返回字段</param>
         /// <returns></returns>
-        public virtual async Task<TField> GetFieldAsync<TField>(Expression<System.Func<TEntity, bool>> whereExpression, Expression<System.Func<TEntity, TField>> expression)
+        public virtual async Task<TField> GetFieldAsync<TField>(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, TField>> expression)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).Select(expression).FirstAsync();
         }
@@ -302,7 +302,7 @@ namespace Frame.Respository
         /// <param name="expression">返回字段</param>
         /// <param name="errorText">异常消息</param>
         /// <returns></returns>
-        public virtual async Task<TField> GetFieldAsync<TField>(Expression<System.Func<TEntity, bool>> whereExpression, Expression<System.Func<TEntity, TField>> expression, string errorText)
+        public virtual async Task<TField> GetFieldAsync<TField>(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, TField>> expression, string errorText)
         {
             var result = await Context.Queryable<TEntity>().Where(whereExpression).Select(expression).FirstAsync();
             if (result == null || result.Equals(default(TField)) && !await AnyAsync(whereExpression))
@@ -318,7 +318,7 @@ namespace Frame.Respository
         /// <typeparam name="TField">返回字段类型</typeparam>
         /// <param name="expression">返回字段</param>
         /// <returns></returns>
-        public virtual async Task<List<TField>> GetFieldListAsync<TField>(Expression<System.Func<TEntity, TField>> expression)
+        public virtual async Task<List<TField>> GetFieldListAsync<TField>(Expression<Func<TEntity, TField>> expression)
         {
             return await Context.Queryable<TEntity>().Select(expression).ToListAsync();
         }
@@ -330,7 +330,7 @@ namespace Frame.Respository
         /// <param name="whereExpression">查询条件</param>
         /// <param name="expression">返回字段</param>
         /// <returns></returns>
-        public virtual async Task<List<TField>> GetFieldListAsync<TField>(Expression<System.Func<TEntity, bool>> whereExpression, Expression<System.Func<TEntity, TField>> expression)
+        public virtual async Task<List<TField>> GetFieldListAsync<TField>(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, TField>> expression)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).Select(expression).ToListAsync();
         }
@@ -344,7 +344,7 @@ namespace Frame.Respository
         /// <param name="orderbyExpression">排序</param>
         /// <param name="type">排序类型 OrderByType：Asc 正序  Desc 倒序</param>
         /// <returns></returns>
-        public virtual async Task<List<TField>> GetFieldListAsync<TField>(Expression<System.Func<TEntity, bool>> whereExpression, Expression<System.Func<TEntity, TField>> expression, Expression<System.Func<TEntity, object>> orderbyExpression, OrderByType type = OrderByType.Asc)
+        public virtual async Task<List<TField>> GetFieldListAsync<TField>(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, TField>> expression, Expression<Func<TEntity, object>> orderbyExpression, OrderByType type = OrderByType.Asc)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).OrderBy(orderbyExpression, type).Select(expression).ToListAsync();
         }
@@ -355,7 +355,7 @@ namespace Frame.Respository
         /// <typeparam name="TField">返回字段类型</typeparam>
         /// <param name="expression">返回字段</param>
         /// <returns></returns>
-        public virtual async Task<List<TField>> GetFieldDistinctListAsync<TField>(Expression<System.Func<TEntity, TField>> expression)
+        public virtual async Task<List<TField>> GetFieldDistinctListAsync<TField>(Expression<Func<TEntity, TField>> expression)
         {
             return await Context.Queryable<TEntity>().Select(expression).Distinct().ToListAsync();
         }
@@ -367,7 +367,7 @@ namespace Frame.Respository
         /// <param name="whereExpression">查询条件</param>
         /// <param name="expression">返回字段</param>
         /// <returns></returns>
-        public virtual async Task<List<TField>> GetFieldDistinctListAsync<TField>(Expression<System.Func<TEntity, bool>> whereExpression, Expression<System.Func<TEntity, TField>> expression)
+        public virtual async Task<List<TField>> GetFieldDistinctListAsync<TField>(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, TField>> expression)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).Select(expression).Distinct().ToListAsync();
         }
@@ -381,7 +381,7 @@ namespace Frame.Respository
         /// <param name="orderbyExpression">排序</param>
         /// <param name="type">排序类型 OrderByType：Asc 正序  Desc 倒序</param>
         /// <returns></returns>
-        public virtual async Task<List<TField>> GetFieldDistinctListAsync<TField>(Expression<System.Func<TEntity, bool>> whereExpression, Expression<System.Func<TEntity, TField>> expression, Expression<System.Func<TEntity, object>> orderbyExpression, OrderByType type = OrderByType.Asc)
+        public virtual async Task<List<TField>> GetFieldDistinctListAsync<TField>(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, TField>> expression, Expression<Func<TEntity, object>> orderbyExpression, OrderByType type = OrderByType.Asc)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).OrderBy(orderbyExpression, type).Select(expression).Distinct().ToListAsync();
         }
@@ -393,7 +393,7 @@ namespace Frame.Respository
         /// </summary>
         /// <param name="whereExpression">查询条件</param>
         /// <returns>总记录数</returns>
-        public override async Task<int> CountAsync(Expression<System.Func<TEntity, bool>> whereExpression)
+        public override async Task<int> CountAsync(Expression<Func<TEntity, bool>> whereExpression)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).CountAsync();
         }
@@ -403,7 +403,7 @@ namespace Frame.Respository
         /// </summary>
         /// <param name="whereExpression">查询条件</param>
         /// <returns></returns>
-        public virtual async Task<bool> AnyAsync(Expression<System.Func<TEntity, bool>> whereExpression)
+        public virtual async Task<bool> AnyAsync(Expression<Func<TEntity, bool>> whereExpression)
         {
             return await Context.Queryable<TEntity>().Where(whereExpression).AnyAsync();
         }
@@ -414,7 +414,7 @@ namespace Frame.Respository
         /// <param name="whereExpression">查询条件</param>
         /// <param name="errorText">错误提示</param>
         /// <returns></returns>
-        public virtual async Task<bool> AnyAsync(Expression<System.Func<TEntity, bool>> whereExpression, string errorText)
+        public virtual async Task<bool> AnyAsync(Expression<Func<TEntity, bool>> whereExpression, string errorText)
         {
             var result = await Context.Queryable<TEntity>().Where(whereExpression).AnyAsync();
             if (!result)
@@ -429,7 +429,7 @@ namespace Frame.Respository
         /// </summary>
         /// <param name="whereExpression">查询条件</param>
         /// <returns></returns>
-        public virtual async Task<bool> NotAnyAsync(Expression<System.Func<TEntity, bool>> whereExpression)
+        public virtual async Task<bool> NotAnyAsync(Expression<Func<TEntity, bool>> whereExpression)
         {
             return !await Context.Queryable<TEntity>().Where(whereExpression).AnyAsync();
         }
@@ -440,7 +440,7 @@ namespace Frame.Respository
         /// <param name="whereExpression">查询条件</param>
         /// <param name="errorText">错误提示</param>
         /// <returns></returns>
-        public virtual async Task<bool> NotAnyAsync(Expression<System.Func<TEntity, bool>> whereExpression, string errorText)
+        public virtual async Task<bool> NotAnyAsync(Expression<Func<TEntity, bool>> whereExpression, string errorText)
         {
             var result = !await Context.Queryable<TEntity>().Where(whereExpression).AnyAsync();
             if (!result)
@@ -454,7 +454,7 @@ namespace Frame.Respository
         /// 查询
         /// </summary>
         /// <returns></returns>
-        public virtual SqlSugar.ISugarQueryable<TEntity> Query()
+        public virtual ISugarQueryable<TEntity> Query()
         {
             return Context.Queryable<TEntity>();
         }
