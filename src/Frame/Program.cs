@@ -1,21 +1,21 @@
+using Frame.Respository;
+using SqlSugar;
+
 internal class Program
 {
     private static void Main(string[] args)
     {
-        System.Serve.Run(System.RunOptions.Default.ConfigureBuilder(delegate(Microsoft.AspNetCore.Builder.WebApplicationBuilder builder)
+        Serve.Run(RunOptions.Default.ConfigureBuilder(builder =>
         {
-            builder.Services.AddSingleton<SqlSugar.ISqlSugarClient>(delegate(System.IServiceProvider provider)
+            builder.Services.AddSingleton<ISqlSugarClient>(provider => new SqlSugarScope(new ConnectionConfig
             {
-                return new SqlSugar.SqlSugarScope(new SqlSugar.ConnectionConfig
-                {
-                    ConnectionString = provider.GetRequiredService<Microsoft.Extensions.Configuration.IConfiguration>().GetConnectionString("Default"),
-                    DbType = SqlSugar.DbType.Sqlite,
-                    IsAutoCloseConnection = true
-                });
-            });
-            builder.Services.AddTransient(typeof(Frame.Respository.IRepository<>), typeof(Frame.Respository.Repository<>));
-            builder.Services.AddTransient(typeof(Frame.Respository.IRepositoryBase<>), typeof(Frame.Respository.RepositoryBase<>));
-            builder.Services.AddTransient(typeof(Frame.Respository.IRepositoryKey<>), typeof(Frame.Respository.RepositoryKey<>));
+                ConnectionString = provider.GetRequiredService<IConfiguration>().GetConnectionString("Default"),
+                DbType = DbType.Sqlite,
+                IsAutoCloseConnection = true
+            }));
+            builder.Services.AddTransient(typeof(IRepository<>), typeof(Repository<>));
+            builder.Services.AddTransient(typeof(IRepositoryBase<>), typeof(RepositoryBase<>));
+            builder.Services.AddTransient(typeof(IRepositoryKey<>), typeof(RepositoryKey<>));
         }));
     }
 }
